@@ -55,7 +55,7 @@ namespace HexToDFUHelper
             IntPtr hDfuFile = IntPtr.Zero;
             string path = string.Empty;
 
-            path = Path.GetDirectoryName(filepath);
+            path = Path.GetDirectoryName(Path.GetFullPath(filepath));
 
             if(!Directory.Exists(path))
             {
