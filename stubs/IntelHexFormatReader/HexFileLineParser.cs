@@ -13,32 +13,20 @@ namespace IntelHexFormatReader
         /// </summary>
         public static IntelHexRecord ParseLine(string line)
         {
-            if (line.Length < 11 || line.Length % 2 == 0 || line[0] != ':')
-            {
-                throw new FormatException("Not an Intel HEX record: " + line);
-            }
-
             byte[] raw = new byte[line.Length / 2];
             byte sum = 0;
+            bool valid = line.Length >= 11 && line.Length % 2 == 1 && line[0] == ':';
 
-            for (int i = 0; i < raw.Length; i++)
+            for (int i = 0; valid && i < raw.Length; i++)
             {
-                if (!byte.TryParse(line.Substring(1 + 2 * i, 2), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out raw[i]))
-                {
-                    throw new FormatException("Bad hex digits in record: " + line);
-                }
-
+                valid = byte.TryParse(line.Substring(1 + 2 * i, 2), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out raw[i]);
                 sum += raw[i];
             }
 
-            if (raw[0] != raw.Length - 5)
+            // the byte count must fit the line and the checksum make the sum of all bytes 0
+            if (!valid || raw[0] != raw.Length - 5 || sum != 0)
             {
-                throw new FormatException("Byte count doesn't fit the record: " + line);
-            }
-
-            if (sum != 0)
-            {
-                throw new FormatException("Wrong checksum in record: " + line);
+                throw new FormatException("Not a valid Intel HEX record: " + line);
             }
 
             byte[] bytes = new byte[raw[0]];
@@ -53,9 +41,9 @@ namespace IntelHexFormatReader.Model
 {
     public class IntelHexRecord
     {
-        public RecordType RecordType { get; set; }
-        public int Address { get; set; }
-        public byte[] Bytes { get; set; }
+        public RecordType RecordType;
+        public int Address;
+        public byte[] Bytes;
     }
 
     public enum RecordType

@@ -15,7 +15,7 @@ namespace LoggerStandIn
         static int Main(string[] args)
         {
             Install(args.Length > 0 ? int.Parse(args[0]) : 1);
-            return AppDomain.CurrentDomain.ExecuteAssembly(typeof(DoDFUForm).Assembly.Location, args);
+            return AppDomain.CurrentDomain.ExecuteAssembly(typeof(DoDFUForm).Assembly.Location);
         }
 
         /// <summary>
@@ -23,9 +23,7 @@ namespace LoggerStandIn
         /// </summary>
         public static void Install(int count)
         {
-            StandInDeviceList list = new StandInDeviceList();
-            list.Devices = Enumerable.Range(1, count).Select(n => new StandInLogger(n)).ToArray();
-            typeof(DeviceList).GetProperty("Local").SetValue(null, list);
+            typeof(DeviceList).GetProperty("Local").SetValue(null, new StandInDeviceList { Devices = Enumerable.Range(1, count).Select(n => new StandInLogger { Number = n }).ToArray() });
         }
     }
 
@@ -33,70 +31,23 @@ namespace LoggerStandIn
     {
         public Device[] Devices;
 
-        public override IEnumerable<Device> GetAllDevices()
-        {
-            return Devices;
-        }
-
-        public override bool AreDriversBeingInstalled
-        {
-            get { return false; }
-        }
+        public override IEnumerable<Device> GetAllDevices() => Devices;
+        public override bool AreDriversBeingInstalled => false;
     }
 
     class StandInLogger : HidDevice
     {
-        public readonly int Number;
+        public int Number;
 
-        public StandInLogger(int number)
-        {
-            Number = number;
-        }
-
-        protected override DeviceStream OpenDeviceDirectly(OpenConfiguration openConfig)
-        {
-            return new StandInStream(this);
-        }
-
-        public override string GetFileSystemName()
-        {
-            return DevicePath;
-        }
-
-        public override string DevicePath
-        {
-            get { return "stand-in logger " + Number; }
-        }
-
-        public override int GetMaxInputReportLength()
-        {
-            return 65;
-        }
-
-        public override int GetMaxOutputReportLength()
-        {
-            return 65;
-        }
-
-        public override int GetMaxFeatureReportLength()
-        {
-            return 0;
-        }
-
-        public override int VendorID
-        {
-            get { return 0x0483; }
-        }
-
-        public override int ProductID
-        {
-            get { return 0xA270; }
-        }
-
-        public override int ReleaseNumberBcd
-        {
-            get { return 0; }
-        }
+        protected override DeviceStream OpenDeviceDirectly(OpenConfiguration openConfig) => new StandInStream(this);
+        public override string GetFileSystemName() => DevicePath;
+        public override string DevicePath => "stand-in logger " + Number;
+        public override int GetMaxInputReportLength() => 65;
+        public override int GetMaxOutputReportLength() => 65;
+        public override int GetMaxFeatureReportLength() => 0;
+        public override int VendorID => 0x0483;
+        public override int ProductID => 0xA270;
+        public override int ReleaseNumberBcd => 0;
     }
 
     /// <summary>
@@ -137,18 +88,9 @@ namespace LoggerStandIn
             return count;
         }
 
-        public override void GetFeature(byte[] buffer, int offset, int count)
-        {
-            throw new NotSupportedException();
-        }
-
-        public override void SetFeature(byte[] buffer, int offset, int count)
-        {
-            throw new NotSupportedException();
-        }
-
+        public override void GetFeature(byte[] buffer, int offset, int count) => throw new NotSupportedException();
+        public override void SetFeature(byte[] buffer, int offset, int count) => throw new NotSupportedException();
         public override int ReadTimeout { get; set; }
-
         public override int WriteTimeout { get; set; }
     }
 }

@@ -1,7 +1,6 @@
 /* Stand-in for ST's STDFUFiles.dll from the STM32 DFU pack, a Windows DLL that can't be had here:
    the six functions HexToDFUHelper calls. An image is read from an Intel HEX file and written into
    a DfuSe file as UM0391 lays it out. Every function returns 0x12340000 on success. */
-#include <ctype.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -26,19 +25,12 @@ static void put32(dfufile *d, unsigned v)
     put(d, b, 4);
 }
 
-static int hexbyte(const char *s)
-{
-    char t[3] = { s[0], s[1], 0 };
-    return isxdigit((unsigned char)t[0]) && isxdigit((unsigned char)t[1]) ? (int)strtol(t, NULL, 16) : -1;
-}
-
 unsigned STDFUFILES_DestroyImage(image **phImage)
 {
-    unsigned i;
-    if (!phImage || !*phImage)
+    if (!*phImage)
         return FAILED;
-    for (i = 0; i < (*phImage)->count; i++)
-        free((*phImage)->elements[i].data);
+    while ((*phImage)->count)
+        free((*phImage)->elements[--(*phImage)->count].data);
     free((*phImage)->elements);
     free(*phImage);
     *phImage = NULL;
@@ -50,31 +42,25 @@ unsigned STDFUFILES_DestroyImage(image **phImage)
 unsigned STDFUFILES_ImageFromFile(const char *path, image **phImage, unsigned char alternate)
 {
     char line[600];
-    unsigned char b[256 + 5];
-    unsigned base = 0;
-    FILE *f = path && phImage ? fopen(path, "r") : NULL;
-    image *img;
+    unsigned char b[261];
+    unsigned base = 0, n, sum;
+    FILE *f = fopen(path, "r");
+    image *img = calloc(1, sizeof *img);
 
-    if (!f)
-        return FAILED;
-    img = calloc(1, sizeof *img);
     img->alternate = alternate;
-    while (fgets(line, sizeof line, f))
+    while (f && fgets(line, sizeof line, f))
     {
-        size_t len = strcspn(line, "\r\n"), n, i;
-        unsigned char sum = 0;
-        int v = 0;
-
+        size_t len = strcspn(line, "\r\n");
         if (len == 0)
             continue;
-        n = (len - 1) / 2;
-        for (i = 0; i < n && i < sizeof b && (v = hexbyte(line + 1 + 2 * i)) >= 0; i++)
-            sum += b[i] = (unsigned char)v;
-        if (line[0] != ':' || len % 2 == 0 || n < 5 || v < 0 || b[0] + 5u != n || sum != 0)
+        for (n = 0, sum = 0; n < sizeof b && 2 * n + 1 < len && sscanf(line + 1 + 2 * n, "%2hhx", &b[n]) == 1; n++)
+            sum += b[n];
+        if (line[0] != ':' || 2 * n + 1 != len || n < 5 || b[0] + 5u != n || sum % 256)
         {
+            /* not a valid record: the image is not read */
             fclose(f);
-            STDFUFILES_DestroyImage(&img);
-            return FAILED;
+            f = NULL;
+            break;
         }
         if (b[3] == 1)
             break;
@@ -87,24 +73,25 @@ unsigned STDFUFILES_ImageFromFile(const char *path, image **phImage, unsigned ch
             if (!e || e->address + e->size != address)
             {
                 img->elements = realloc(img->elements, ++img->count * sizeof *e);
-                e = &img->elements[img->count - 1];
+                e = memset(&img->elements[img->count - 1], 0, sizeof *e);
                 e->address = address;
-                e->size = 0;
-                e->data = NULL;
             }
             e->data = realloc(e->data, e->size + b[0]);
             memcpy(e->data + e->size, b + 4, b[0]);
             e->size += b[0];
         }
     }
-    fclose(f);
+    if (f)
+        fclose(f);
+    else
+        STDFUFILES_DestroyImage(&img);
     *phImage = img;
-    return NO_ERROR;
+    return img ? NO_ERROR : FAILED;
 }
 
 unsigned STDFUFILES_SetImageName(image *hImage, const char *name)
 {
-    if (!hImage || !name)
+    if (!hImage)
         return FAILED;
     strncpy(hImage->name, name, sizeof hImage->name - 1);
     hImage->named = 1;
@@ -113,15 +100,12 @@ unsigned STDFUFILES_SetImageName(image *hImage, const char *name)
 
 unsigned STDFUFILES_CreateNewDFUFile(const char *path, dfufile **phFile, unsigned vid, unsigned pid, unsigned bcd)
 {
-    FILE *f = path && phFile ? fopen(path, "wb") : NULL;
+    FILE *f = fopen(path, "wb");
 
     if (!f)
         return FAILED;
     *phFile = calloc(1, sizeof **phFile);
-    (*phFile)->file = f;
-    (*phFile)->vid = vid;
-    (*phFile)->pid = pid;
-    (*phFile)->bcd = bcd;
+    **phFile = (dfufile){ f, vid, pid, bcd };
     /* The prefix's image size and target count are filled in when the file is closed. */
     put(*phFile, "DfuSe\1\0\0\0\0\0", 11);
     return NO_ERROR;

@@ -2,7 +2,7 @@
 // calls.
 using System;
 using System.Collections.Generic;
-using SimpleLogger.Logging;
+using SimpleLogger.Logging.Handlers;
 
 namespace SimpleLogger
 {
@@ -10,51 +10,24 @@ namespace SimpleLogger
     {
         public static readonly LoggerHandlerManager LoggerHandlerManager = new LoggerHandlerManager();
 
-        public static void Info(string message)
-        {
-            LoggerHandlerManager.Publish("Info", message);
-        }
-
-        public static void Error(string message)
-        {
-            LoggerHandlerManager.Publish("Error", message);
-        }
+        public static void Info(string message) => LoggerHandlerManager.Publish("Info", message);
+        public static void Error(string message) => LoggerHandlerManager.Publish("Error", message);
     }
 
     public class LoggerHandlerManager
     {
-        readonly List<ILoggerHandler> _handlers = new List<ILoggerHandler>();
+        readonly List<ConsoleLoggerHandler> _handlers = new List<ConsoleLoggerHandler>();
 
-        public void AddHandler(ILoggerHandler handler)
-        {
-            _handlers.Add(handler);
-        }
+        public void AddHandler(ConsoleLoggerHandler handler) => _handlers.Add(handler);
 
-        internal void Publish(string level, string message)
-        {
-            foreach (ILoggerHandler handler in _handlers)
-            {
-                handler.Publish(level, message);
-            }
-        }
-    }
-}
-
-namespace SimpleLogger.Logging
-{
-    public interface ILoggerHandler
-    {
-        void Publish(string level, string message);
+        internal void Publish(string level, string message) => _handlers.ForEach(handler => handler.Publish(level, message));
     }
 }
 
 namespace SimpleLogger.Logging.Handlers
 {
-    public class ConsoleLoggerHandler : ILoggerHandler
+    public class ConsoleLoggerHandler
     {
-        public void Publish(string level, string message)
-        {
-            Console.WriteLine(DateTime.Now + " [" + level + "] " + message);
-        }
+        public void Publish(string level, string message) => Console.WriteLine(DateTime.Now + " [" + level + "] " + message);
     }
 }
