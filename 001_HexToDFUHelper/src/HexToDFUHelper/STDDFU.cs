@@ -13,7 +13,7 @@ namespace HexToDFUHelper
         public static extern uint STDFUFILES_ImageFromFile(string pPathFile, ref IntPtr phImage, byte nAlternate);
 
         [DllImport("STDFUFiles.dll")]
-        public static extern uint STDFUFILES_SetImageName(IntPtr hImage, string pPathFile);
+        public static extern uint STDFUFILES_SetImageName(IntPtr hImage, string pName);
 
         [DllImport("STDFUFiles.dll")]
         public static extern uint STDFUFILES_CreateNewDFUFile(string pPathFile, ref IntPtr phFile, uint Vid, uint Pid, uint Bcd);
