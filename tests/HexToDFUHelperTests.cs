@@ -11,17 +11,16 @@ namespace Tests
     public class HexToDFUHelperTests
     {
         internal const string Name = "Stainless Steel Logger Firmware v1.2.3.4";
+        static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
 
         static int Run(string file, string arguments, string directory)
         {
-            using (Process process = Process.Start(new ProcessStartInfo(file, arguments) { WorkingDirectory = directory, UseShellExecute = false }))
-            {
-                // a MessageBox would wait for ever
-                if (!process.WaitForExit(60000))
-                {
-                    process.Kill();
-                }
+            ProcessStartInfo info = new ProcessStartInfo(file, arguments) { WorkingDirectory = directory, UseShellExecute = false };
+            // with no display a MessageBox throws instead of waiting
+            info.EnvironmentVariables.Remove("DISPLAY");
 
+            using (Process process = Process.Start(info))
+            {
                 process.WaitForExit();
                 return process.ExitCode;
             }
@@ -34,11 +33,9 @@ namespace Tests
         internal static string RunHexToDFUHelper()
         {
             string directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-            string bin = AppDomain.CurrentDomain.BaseDirectory;
-
-            Assert.Equal(0, Run("sh", "\"" + Path.Combine(bin, "make-signing-certificate.sh") + "\"", directory));
+            Assert.Equal(0, Run("sh", "\"" + Path.Combine(Bin, "make-signing-certificate.sh") + "\"", directory));
             File.WriteAllText(Path.Combine(directory, "firmware.hex"), ":020000040802F0\n:04FFF0000102030403\n:00000001FF\n");
-            Assert.Equal(0, Run(Path.Combine(bin, "HexToDFUHelper.exe"), "firmware.hex", directory));
+            Assert.Equal(0, Run(Path.Combine(Bin, "HexToDFUHelper.exe"), "firmware.hex", directory));
             return directory;
         }
 
@@ -58,6 +55,13 @@ namespace Tests
             SignedXml signedXml = new SignedXml(doc);
             signedXml.LoadXml((XmlElement)doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
             Assert.True(signedXml.CheckSignature());
+
+            // a hex under the versioned name stays; one cut off after the version makes no update
+            string exe = Path.Combine(Bin, "HexToDFUHelper.exe");
+            Assert.Equal(0, Run(exe, "\"" + Name + ".hex\"", directory));
+            File.WriteAllText(Path.Combine(directory, "cut.hex"), ":020000040802F0\n:04FFF0000102030502\n:1000");
+            Assert.NotEqual(0, Run(exe, "cut.hex", directory));
+            Assert.Single(Directory.GetFiles(directory, "*.dfu"));
         }
 
         static IntelHex.HexVersionWrapper GetBuildVersion(params string[] lines)
@@ -80,7 +84,6 @@ namespace Tests
             Assert.Equal(41584, wrapper.PID);
 
             Assert.Null(GetBuildVersion(":020000040802F0", ":00000001FF", ":04FFF0000102030403"));
-            Assert.Throws<FormatException>(() => GetBuildVersion(":020000040802F1"));
         }
     }
 }

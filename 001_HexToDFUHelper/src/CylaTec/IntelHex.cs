@@ -51,9 +51,7 @@ namespace CylaTec
                                 baseAddress = (((uint)record.Bytes[0] << 8) | record.Bytes[1]) << 16;
                                 break;
                             case IntelHexFormatReader.Model.RecordType.StartLinearAddress:
-                                // The start address also replaces the base, so it affects every
-                                // record after it.
-                                baseAddress = ((uint)record.Bytes[0] << 24) + ((uint)record.Bytes[1] << 16) + ((uint)record.Bytes[2] << 8) + (record.Bytes[3]);
+                                // this is the entry point, not an address offset
                                 break;
 
                             case IntelHexFormatReader.Model.RecordType.Data:

@@ -72,16 +72,20 @@ namespace HexToDFUHelper
             hexOutputfile = Path.Combine(path, hexOutputfile);
             dfufile = Path.Combine(path, dfufile);
 
-            // The image name is set only when loading returns this status code; the DFU file is
-            // still created and appended to even when loading fails.
+            // The image name is set only when loading returns this status code; when loading
+            // fails no DFU file is made.
             if (0x12340000 == STDDFU.STDFUFILES_ImageFromFile(filepath, ref pImageList, 0))
             {
                 STDDFU.STDFUFILES_SetImageName(pImageList, dfufile);
             }
+            else
+            {
+                System.Windows.Forms.MessageBox.Show("The hex file couldn't be read into a DFU image");
+                return -1;
+            }
 
-            // Targets is passed where the DFU suffix takes its vendor ID, and it has the same
-            // value as the default VID in HexVersionWrapper, not the VID read from the hex file.
-            STDDFU.STDFUFILES_CreateNewDFUFile(dfufile, ref hDfuFile, Targets, Command, Command);
+            // The DFU suffix takes the IDs read from the hex file, as the XML header does.
+            STDDFU.STDFUFILES_CreateNewDFUFile(dfufile, ref hDfuFile, (uint)versionWrapper.VID, (uint)versionWrapper.PID, Command);
             STDDFU.STDFUFILES_AppendImageToDFUFile(hDfuFile, pImageList);
 
             // Close files
@@ -89,9 +93,12 @@ namespace HexToDFUHelper
             // The image is destroyed only after it has been appended, because the DFU file refers
             // to it until then.
             STDDFU.STDFUFILES_DestroyImage(ref pImageList);
-            // The copy overwrites any existing file; if the input already has the versioned name,
-            // source and destination are the same path.
-            File.Copy(filepath, hexOutputfile, true);
+            // The copy overwrites any existing file; an input that already has the versioned name
+            // is left as it is.
+            if (!hexOutputfile.Equals(Path.GetFullPath(filepath), StringComparison.OrdinalIgnoreCase))
+            {
+                File.Copy(filepath, hexOutputfile, true);
+            }
 
             // now lets generate the xml
             GenerateXML(dfufile, versionWrapper);
