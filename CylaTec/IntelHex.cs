@@ -45,7 +45,7 @@ namespace CylaTec
                                 // has no version, so null is returned.
                                 return null;
 
-                            case IntelHexFormatReader.Model.RecordType.ExtededLinearAddress:
+                            case IntelHexFormatReader.Model.RecordType.ExtendedLinearAddress:
                                 // this is an address offset record so all address of the following
                                 // records need to have this offset added
                                 baseAddress = (((uint)record.Bytes[0] << 8) | record.Bytes[1]) << 16;

@@ -52,7 +52,7 @@ namespace IntelHexFormatReader.Model
         EndOfFile,
         ExtendedSegmentAddress,
         StartSegmentAddress,
-        ExtededLinearAddress,
+        ExtendedLinearAddress,
         StartLinearAddress
     }
 }
