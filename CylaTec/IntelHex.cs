@@ -65,11 +65,10 @@ namespace CylaTec
 
                         // Only a record whose start address is exactly 0x802FFF0 matches; a
                         // version structure that begins in the middle of a record is not found.
-                        if (((long)baseAddress + (long)record.Address) == 0x802FFF0)
+                        if ((baseAddress + record.Address) == 0x802FFF0)
                         {
                             // we found the Version structure
-                            HexVersionWrapper wrapper = new HexVersionWrapper(record.Bytes);
-                            return wrapper;
+                            return new HexVersionWrapper(record.Bytes);
 
                         }
 
