@@ -49,8 +49,7 @@ namespace HexToDFUHelper
                 return -1;
             }
 
-            uint Targets = 1155;
-            uint Command = (uint)0;
+            uint Bcd = 0;
             IntPtr pImageList = IntPtr.Zero;
             IntPtr hDfuFile = IntPtr.Zero;
             string path = string.Empty;
@@ -85,7 +84,7 @@ namespace HexToDFUHelper
             }
 
             // The DFU suffix takes the IDs read from the hex file, as the XML header does.
-            STDDFU.STDFUFILES_CreateNewDFUFile(dfufile, ref hDfuFile, (uint)versionWrapper.VID, (uint)versionWrapper.PID, Command);
+            STDDFU.STDFUFILES_CreateNewDFUFile(dfufile, ref hDfuFile, (uint)versionWrapper.VID, (uint)versionWrapper.PID, Bcd);
             STDDFU.STDFUFILES_AppendImageToDFUFile(hDfuFile, pImageList);
 
             // Close files
@@ -114,7 +113,7 @@ namespace HexToDFUHelper
             var cert = new X509Certificate2("S:\\R&D\\Software development\\2010 Code Signing.pfx", "PFX_PASSWORD_PLACEHOLDER", X509KeyStorageFlags.Exportable);
 
             // read all the bytes from the file
-            byte[] base64Bytes = File.ReadAllBytes(dfuname);
+            byte[] dfuBytes = File.ReadAllBytes(dfuname);
 
             XmlDocument xmlDoc = new XmlDocument();
 
@@ -133,7 +132,7 @@ namespace HexToDFUHelper
 
             // The whole DFU file goes into one base64 text node, so the XML is about a third
             // larger than the DFU image.
-            XmlText text = xmlDoc.CreateTextNode(Convert.ToBase64String(base64Bytes));
+            XmlText text = xmlDoc.CreateTextNode(Convert.ToBase64String(dfuBytes));
 
             //append the text to firmware node
             firmware.AppendChild(text);
